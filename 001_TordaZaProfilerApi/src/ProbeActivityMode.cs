@@ -1,0 +1,8 @@
+namespace TordaZa.Profiler.Api;
+
+public enum ProbeActivityMode
+{
+    OFF,
+    ON,
+    AUTO
+}
