@@ -121,7 +121,7 @@ namespace ObtaTro {
             int bestMatchSize = 0;
             for (uint i = 0; i < count; i++) {
                 string itemText = null;
-                myMemberList.GetText(i, VSTREETEXTOPTIONS.TTO_DEFAULT, ref itemText);
+                myMemberList.GetText(i, VSTREETEXTOPTIONS.TTO_DEFAULT, out itemText);
 
                 // Items without a parenthesized argument list are skipped.
                 int argsStart = itemText.IndexOf('(');

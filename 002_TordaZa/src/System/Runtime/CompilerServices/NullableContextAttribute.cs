@@ -8,6 +8,8 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Delegate | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Stores the nullable state that applies to every unannotated member in this scope.
         /// </summary>
