@@ -229,8 +229,8 @@ public sealed class ProfilerAgent : IAsyncDisposable
 
     private static string modeName(string action, string verb)
     {
-        var name = action.Substring(verb.Length);
-        return name == "Telemetry" ? "telemetry" : char.ToLowerInvariant(name[0]) + name.Substring(1);
+        // "startExceptionProfiling" gives the status flag "exceptionProfiling".
+        return char.ToLowerInvariant(action[verb.Length]) + action.Substring(verb.Length + 1);
     }
 
     private static JsonNode required(JsonObject body, string name)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security.Authentication;
 using System.Threading;
 using TordaZa.Profiler.Agent;
@@ -47,6 +48,25 @@ public class ControllerTests : IClassFixture<AgentFixture>
         Assert.Equal("127.0.0.1", myController.GetHost());
         Assert.Equal(myFixture.Agent.Port, myController.GetPort());
         Assert.Equal(Environment.ProcessId, myController.GetStatus().pid);
+    }
+
+    [DllImport("libc", EntryPoint = "setenv")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    [Fact]
+    public void SelfIgnoresTheAddressOfAnotherProcess()
+    {
+        var own = $"{{\"ip\":\"127.0.0.1\",\"port\":{myFixture.Agent.Port},\"pid\":";
+        setenv("YNP_AGENT_ADDRESS", own + (Environment.ProcessId + 1) + "}", 1);
+        try
+        {
+            // The library waits 30 seconds for an address of this process before it gives up.
+            Assert.Contains("profiler agent", Assert.ThrowsAny<Exception>(() => Controller.newBuilder().self().build()).Message);
+        }
+        finally
+        {
+            setenv("YNP_AGENT_ADDRESS", own + Environment.ProcessId + "}", 1);
+        }
     }
 
     [Fact]
