@@ -756,7 +756,7 @@ namespace ObtaTro
                 ourOperatorNames = new Dictionary<string, string>
                                        {
                                            {"op_Implicit", "implicit operator "},
-                                           {"op_explicit", "explicit operator "},
+                                           {"op_Explicit", "explicit operator "},
                                            {"op_Addition", "operator +"},
                                            {"op_Subtraction", "operator -"},
                                            {"op_Multiply", "operator *"},

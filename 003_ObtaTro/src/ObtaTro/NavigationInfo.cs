@@ -101,11 +101,14 @@ namespace ObtaTro {
         /// Picks the member list item whose parameter types match, with '/' in the given names
         /// turned into '.'. A single item is returned without parsing. An exact match wins;
         /// otherwise the item of the same arity that matches the longest prefix wins, and the
-        /// fallback is 0.
+        /// fallback is 0, also when there is no member list.
         /// </summary>
         public uint getMethodIndex(string[] parameterTypesWithSlash) {
             ThreadHelper.ThrowIfNotOnUIThread("getMethodIndex");
 
+            if (myMemberList == null) {
+                return 0;
+            }
             uint count;
             myMemberList.GetItemCount(out count);
             if (count == 1) {
