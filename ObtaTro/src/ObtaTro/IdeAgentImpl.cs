@@ -159,18 +159,16 @@ namespace ObtaTro
 
         private void dispatchRequest(NetworkStream stream)
         {
-            int type = Packet.readHeader(stream, "Communication with the plugin failed.\n" +
-                                                      "Possible reason: the plugin is incompatible with the current version of the profiler.\n" +
-                                                      "Re-run IDE integration wizard from the profiler Welcome screen to ensure the latest plugin is installed.");
+            int type = Packet.readHeader(stream, Protocol.INCOMPATIBLE_IDE_PLUGIN_MESSAGE);
             switch (type)
             {
-            // 30000 is answered with 30001 and 31002 with 31001; the profiler relies on these
-            // exact values.
-            case 30000:
+            // A probe is answered with PACKET_IDE_PROBE_RESP and a navigate request with
+            // PACKET_IDE_NAVIGATE_RESP; the profiler relies on these exact values.
+            case Protocol.PACKET_IDE_PROBE_REQ:
                 processProbe(stream);
                 break;
 
-            case 31002:
+            case Protocol.PACKET_IDE_NAVIGATE_EXT_REQ:
                 processNavigate(stream);
                 break;
 
@@ -186,7 +184,7 @@ namespace ObtaTro
         private static void processProbe(NetworkStream stream)
         {
             // Reply on probe
-            Packet.writeHeader(stream, 30001);
+            Packet.writeHeader(stream, Protocol.PACKET_IDE_PROBE_RESP);
         }
 
         /// <summary>
@@ -220,7 +218,7 @@ namespace ObtaTro
             }
 
             bool result = processNavigate(fullQualifiedClassName, fieldName, methodName, parameterTypes);
-            Packet.writeHeader(stream, 31001);
+            Packet.writeHeader(stream, Protocol.PACKET_IDE_NAVIGATE_RESP);
             Packet.writeInt(stream, result ? 1 : 0);
         }
 
