@@ -95,12 +95,12 @@ namespace ObtaTro
             {
                 // The code model search is tried first, and the object-manager lookup only when it
                 // finds nothing.
-                return navigateToClass(fullQualifiedClassName, fieldName) || navigateToClass2(fullQualifiedClassName, fieldName);
+                return navigateToClass(fullQualifiedClassName, fieldName) || navigateToClassByObjectManager(fullQualifiedClassName, fieldName);
             }
             else
             {
                 return navigateToMethod(fullQualifiedClassName, methodName, parameterTypes) ||
-                       navigateToMethod2(fullQualifiedClassName, methodName, parameterTypes);
+                       navigateToMethodByObjectManager(fullQualifiedClassName, methodName, parameterTypes);
             }
         }
 
@@ -115,8 +115,7 @@ namespace ObtaTro
                 serverSocket.Start();
                 // no threads
                 serverSocket.BeginAcceptTcpClient(clientAcceptCallback, serverSocket);
-                var endPoint = (IPEndPoint) serverSocket.LocalEndpoint;
-                return endPoint.Port;
+                return ((IPEndPoint) serverSocket.LocalEndpoint).Port;
             }
             catch (Exception e)
             {
@@ -317,7 +316,7 @@ namespace ObtaTro
 
             String operatorName = null;
             ThreadHelper.ThrowIfNotOnUIThread("navigateToMethod");
-            CodeElement propertyAccessor = null;
+            CodeElement fallbackElement = null;
 
             // The first pass compares full names and exact parameter types; the second compares
             // short names with reference types merged.
@@ -330,7 +329,7 @@ namespace ObtaTro
                     {
                         if (element.Name == propertyName)
                         {
-                            propertyAccessor = element;
+                            fallbackElement = element;
                         }
                     }
                     else if (element.Kind == vsCMElement.vsCMElementFunction)
@@ -377,7 +376,7 @@ namespace ObtaTro
 
                         // Any name match becomes the fallback target even if parameters differ, so
                         // navigation still lands near the method.
-                        propertyAccessor = element; // can be false positive
+                        fallbackElement = element; // can be false positive
 
                         if (function.Parameters.Count == parameterTypes.Length)
                         {
@@ -400,7 +399,7 @@ namespace ObtaTro
                     }
                 }
             }
-            if (propertyAccessor != null && tryToShow(propertyAccessor)) return true;
+            if (fallbackElement != null && tryToShow(fallbackElement)) return true;
             // When nothing better is found, the whole type is shown, so a resolved class always
             // gives some navigation.
             return tryToShow((CodeElement) codeType);
@@ -466,8 +465,8 @@ namespace ObtaTro
             ThreadHelper.ThrowIfNotOnUIThread("findClassCodeType");
             // The visited map stops endless recursion when projects reach each other again through
             // sub-projects or collections.
-            var myVisited = new Dictionary<Project, bool>();
-            return findCodeType(myPlugin.getApplicationObject().Solution.Projects, myVisited, className);
+            var visited = new Dictionary<Project, bool>();
+            return findCodeType(myPlugin.getApplicationObject().Solution.Projects, visited, className);
         }
 
         private static CodeType codeTypeFromFullName(CodeModel codeModel, ClassNameToShow className)
@@ -535,8 +534,8 @@ namespace ObtaTro
             {
                 try
                 {
-                    CodeType type2 = findInProject(project, visited, className);
-                    if (type2 != null) return type2;
+                    CodeType type = findInProject(project, visited, className);
+                    if (type != null) return type;
                 }
                 catch (Exception e)
                 {
@@ -631,7 +630,7 @@ namespace ObtaTro
             }
         }
 
-        private bool navigateToClass2(String fullQualifiedClassName, String fieldName)
+        private bool navigateToClassByObjectManager(String fullQualifiedClassName, String fieldName)
         {
             try
             {
@@ -658,7 +657,7 @@ namespace ObtaTro
                         return false;
                     }
                 }
-                ThreadHelper.ThrowIfNotOnUIThread("navigateToClass2");
+                ThreadHelper.ThrowIfNotOnUIThread("navigateToClassByObjectManager");
                 myPlugin.getApplicationObject().MainWindow.SetFocus();
                 return true;
             }
@@ -669,7 +668,7 @@ namespace ObtaTro
             }
         }
 
-        private bool navigateToMethod2(String fullQualifiedClassName, String methodName, String[] parameterTypes)
+        private bool navigateToMethodByObjectManager(String fullQualifiedClassName, String methodName, String[] parameterTypes)
         {
             try
             {
@@ -686,7 +685,7 @@ namespace ObtaTro
                 {
                     return false;
                 }
-                ThreadHelper.ThrowIfNotOnUIThread("navigateToMethod2");
+                ThreadHelper.ThrowIfNotOnUIThread("navigateToMethodByObjectManager");
                 myPlugin.getApplicationObject().MainWindow.SetFocus();
                 return true;
             }
@@ -697,14 +696,14 @@ namespace ObtaTro
             }
         }
 
-        public bool tryToShow(CodeElement codeType)
+        public bool tryToShow(CodeElement codeElement)
         {
             ThreadHelper.ThrowIfNotOnUIThread("tryToShow");
             DTE applicationObject = myPlugin.getApplicationObject();
             try
             {
                 // VS17: ItemOperations.OpenFile() moved into Window
-                codeType.ProjectItem.Open(EnvDTE.Constants.vsViewKindCode).Activate();
+                codeElement.ProjectItem.Open(EnvDTE.Constants.vsViewKindCode).Activate();
                 try
                 {
                     // Outlining is stopped while the caret moves, so the target line is not inside
@@ -715,7 +714,7 @@ namespace ObtaTro
                 {
                     Logger.log(e);
                 }
-                TextPoint textPoint = codeType.StartPoint;
+                TextPoint textPoint = codeElement.StartPoint;
                 textPoint.TryToShow(vsPaneShowHow.vsPaneShowTop, 0);
                 ((TextSelection) applicationObject.ActiveDocument.Selection).MoveToPoint(textPoint, false);
                 applicationObject.MainWindow.SetFocus();
@@ -859,7 +858,7 @@ namespace ObtaTro
                 Logger.log("ClassNameToShow: " + fullQualifiedClassName);
 
                 List<String> classNamesParts = new List<String>();
-                List<int> namesOfGenerics = new List<int>();
+                List<int> numberOfGenerics = new List<int>();
 
                 String firstPart, otherParts;
 
@@ -876,7 +875,7 @@ namespace ObtaTro
                 }
 
                 classNamesParts.Add(firstPart);
-                namesOfGenerics.Add(0);
+                numberOfGenerics.Add(0);
 
                 foreach (String part in otherParts.Split(new char[]{'/'}))
                 {
@@ -894,10 +893,10 @@ namespace ObtaTro
                         name = part.Substring(0, angleBracketPos);
                         if (name.Length == 0)
                         {
-                            int pos2 = part.IndexOf('>');
-                            if (pos2 > 0)
+                            int closingBracketPos = part.IndexOf('>');
+                            if (closingBracketPos > 0)
                             {
-                                string op = part.Substring(1, pos2 - 1);
+                                string op = part.Substring(1, closingBracketPos - 1);
                                 if (op.Length > 0)
                                 {
                                     opMethodName = op;
@@ -910,11 +909,11 @@ namespace ObtaTro
                         genericParamCount = part.Split(new char[]{','}).Length;
                     }
                     classNamesParts.Add(name);
-                    namesOfGenerics.Add(genericParamCount);
+                    numberOfGenerics.Add(genericParamCount);
                 }
 
                 // With no namespace, the empty first part is skipped by starting at index 1.
-                return new ClassNameToShow(classNamesParts, namesOfGenerics, firstPart.Length == 0 ? 1 : 0);
+                return new ClassNameToShow(classNamesParts, numberOfGenerics, firstPart.Length == 0 ? 1 : 0);
             }
 
             private ClassNameToShow(List<String> classNamesParts, List<int> numberOfGenerics, int currentIndex)
