@@ -32,10 +32,9 @@ namespace ObtaTro {
             criteria.grfOptions = 0;
             criteria.szName = searchName;
 
-            const int Const_S_OK = 0;
             IVsObjectList2 objectList;
             int res = library.GetList2((uint) listType, grfFlags, new VSOBSEARCHCRITERIA2[] { criteria }, out objectList);
-            if (res == Const_S_OK) {
+            if (res == VSConstants.S_OK) {
                 return objectList;
             }
             return null;
@@ -91,7 +90,7 @@ namespace ObtaTro {
 
         public NavigationInfo getNavigationInfo(string className, string memberName) {
             ThreadHelper.ThrowIfNotOnUIThread("getNavigationInfo");
-            Guid guidLibrary = new Guid("{58f1bad0-2288-45b9-ac3a-d56398f7781d}");
+            Guid guidLibrary = new Guid(BrowseLibraryGuids80.CSharp);
             IVsLibrary2 library;
             // Null when the library cannot be found.
             if (myObjectManager.FindLibrary(ref guidLibrary, out library) != VSConstants.S_OK) {
@@ -115,7 +114,7 @@ namespace ObtaTro {
             // hits are ignored.
             for (uint i = 0; i < itemCount; i++) {
                 object oTypeName;
-                classList.GetProperty(i, 6, out oTypeName);
+                classList.GetProperty(i, (int) _VSOBJLISTELEMPROPID.VSOBJLISTELEMPROPID_FULLNAME, out oTypeName);
                 string typeName = (string) oTypeName;
                 if (getFineName(typeName).Equals(fineClassName)) {
                     fineFoundClassName = typeName;
