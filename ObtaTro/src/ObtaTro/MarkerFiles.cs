@@ -6,7 +6,7 @@ namespace ObtaTro
 {
     internal static class MarkerFiles
     {
-        public static string IDE_PLUGIN_PREFIX = $".ynp_ide";
+        public static string IDE_PLUGIN_PREFIX = ".ynp_ide";
 
         /// <summary>
         /// Holding the markers keeps their streams open; the file is deleted when its stream

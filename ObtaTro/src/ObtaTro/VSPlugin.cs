@@ -17,8 +17,8 @@ namespace ObtaTro
 {
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [InstalledProductRegistration("TordaZa .NET Profiler Visual Studio Plugin", "TordaZa .NET Profiler 2025.3-b151 integration with Visual Studio", "2025.3.151.0")]
-    [ProvideAutoLoad("{ADFC4E64-0397-11D1-9F4E-00A0C911004F}", PackageAutoLoadFlags.BackgroundLoad)]
-    [ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}", PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.NoSolution, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists, PackageAutoLoadFlags.BackgroundLoad)]
     [Guid(GuidsList.PackageGuidString)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
     // ReSharper disable once InconsistentNaming
@@ -36,12 +36,9 @@ namespace ObtaTro
         /// </summary>
         protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
         {
-            var getGlobalDte = GetServiceAsync(typeof(DTE));
-            
             // ConfigureAwait(false) may resume on a background thread, hence the explicit switch
             // before GetService.
-            var globalDteProps = await getGlobalDte.ConfigureAwait(false);
-            DTE globalDte = globalDteProps as DTE;
+            DTE globalDte = await GetServiceAsync(typeof(DTE)).ConfigureAwait(false) as DTE;
             
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
             IVsObjectManager2 globalVsObjectManager = GetService(typeof(SVsObjectManager)) as IVsObjectManager2;
@@ -63,7 +60,7 @@ namespace ObtaTro
 
             // The command is registered only when the menu service is available.
             if (await GetServiceAsync(typeof(IMenuCommandService)) is OleMenuCommandService mcs) {
-                CommandID menuCommandID = new CommandID(GuidsList.guidMenuAndCommandsCmdSet, (int) PkgCmdIdList.cmdProfile);
+                CommandID menuCommandID = new CommandID(GuidsList.guidMenuAndCommandsCmdSet, PkgCmdIdList.cmdProfile);
                 OleMenuCommand menuItem = new OleMenuCommand(ActionCallback, menuCommandID);
                 mcs.AddCommand(menuItem);
             }
