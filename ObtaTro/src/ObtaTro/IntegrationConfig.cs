@@ -51,11 +51,10 @@ namespace ObtaTro
 
         public static IntegrationConfig read()
         {
-            string filePath = CONFIG_FILE;
             string content;
             try
             {
-                content = File.ReadAllText(filePath, Encoding.UTF8);
+                content = File.ReadAllText(CONFIG_FILE, Encoding.UTF8);
             }
             catch (Exception)
             {

@@ -28,9 +28,9 @@ namespace ObtaTro {
             string agentPathArm64 = null;
             // Architectures that are neither 32- nor 64-bit are skipped; a later entry of the same
             // kind replaces an earlier one.
-            foreach (KeyValuePair<CpuArch, string> o in agentPaths) {
-                CpuArch cpuArch = o.Key;
-                string agentPath = o.Value;
+            foreach (KeyValuePair<CpuArch, string> entry in agentPaths) {
+                CpuArch cpuArch = entry.Key;
+                string agentPath = entry.Value;
 
                 if (cpuArch.is32Bit()) {
                     agentPath32 = agentPath;

@@ -19,11 +19,11 @@ namespace TordaZa
     {
       // The field is cleared after it is read, so the variables go to one launch only. Later
       // launches get null until the field is set again.
-      var v = ourAgentEnvironment;
-      if (v != null)
+      var environment = ourAgentEnvironment;
+      if (environment != null)
       {
         ourAgentEnvironment = null;
-        return v.ToString();
+        return environment.ToString();
       }
       return null;
     }
